@@ -61,9 +61,11 @@ namespace CmServiceControl.Tests
 
             Assert.Contains(Path.Combine(Folder, "CmTest.exe") + " is installed and started.", Run("install"));
             Assert.Equal("START=auto\nBINARY_PATH=" + Path.Combine(Folder, "CmTest.exe") + "\nDISPLAY_NAME=CM Test\nSTATE=RUNNING\nDESCRIPTION=A test service\n", File.ReadAllText(record));
+            Assert.EndsWith(" failed with exit code 1.\n", Run("install"));
 
             Assert.Contains("CmTest is stopped and deleted.", Run("uninstall"));
             Assert.False(File.Exists(record));
+            Assert.EndsWith(" failed with exit code 1.\n", Run("uninstall"));
             }
 
         [Fact]

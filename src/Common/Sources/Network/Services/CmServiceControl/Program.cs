@@ -107,6 +107,11 @@ namespace CmServiceControl
                 {
                 p.WaitForExit();
                 int exitCode = p.ExitCode;
+                if (exitCode != 0)
+                    {
+                    DebugMessageWriteLine("Error: " + pInfo.FileName + " " + pInfo.Arguments + " failed with exit code " + exitCode + ".");
+                    return;
+                    }
                 }
 
             pInfo = new ProcessStartInfo();
@@ -118,6 +123,11 @@ namespace CmServiceControl
                 {
                 p.WaitForExit();
                 int exitCode = p.ExitCode;
+                if (exitCode != 0)
+                    {
+                    DebugMessageWriteLine("Error: " + pInfo.FileName + " " + pInfo.Arguments + " failed with exit code " + exitCode + ".");
+                    return;
+                    }
                 }
 
             pInfo.Arguments = "start " + ServiceName;
@@ -128,6 +138,11 @@ namespace CmServiceControl
                 {
                 p.WaitForExit();
                 int exitCode = p.ExitCode;
+                if (exitCode != 0)
+                    {
+                    DebugMessageWriteLine("Error: " + pInfo.FileName + " " + pInfo.Arguments + " failed with exit code " + exitCode + ".");
+                    return;
+                    }
                 }
 
             DebugMessageWriteLine(servicePath + " is installed and started.");
@@ -156,6 +171,11 @@ namespace CmServiceControl
                 {
                 p.WaitForExit();
                 int exitCode = p.ExitCode;
+                if (exitCode != 0)
+                    {
+                    DebugMessageWriteLine("Error: " + pInfo.FileName + " " + pInfo.Arguments + " failed with exit code " + exitCode + ".");
+                    return;
+                    }
                 }
 
             DebugMessageWriteLine(ServiceName + " is stopped and deleted.");
