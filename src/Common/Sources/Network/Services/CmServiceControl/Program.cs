@@ -98,7 +98,6 @@ namespace CmServiceControl
 
             ProcessStartInfo pInfo = new ProcessStartInfo();
 
-            pInfo = new ProcessStartInfo();
             pInfo.Arguments = "create " + ServiceName + " start=auto binPath=\"" + StripQuotes(servicePath) + "\" DisplayName=\"" + StripQuotes(ServiceDisplayName) + "\"";
             pInfo.FileName = "sc.exe";
             pInfo.WindowStyle = ProcessWindowStyle.Hidden;
