@@ -158,7 +158,6 @@ namespace CmServiceControl
             using (Process p = Process.Start(pInfo))
                 {
                 p.WaitForExit();
-                int exitCode = p.ExitCode;
                 }
 
             pInfo = new ProcessStartInfo();
